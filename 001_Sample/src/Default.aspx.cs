@@ -49,15 +49,15 @@ namespace Sample
             // order and length.
             objDetails.ColumnDisplayName.AddRange(new string[] { "ID", "Customer Name", "Customer Description" });
             //join contact table and specify Telephone column
-            objDetails.JoinDetails.Add(new JoinDetail(JoinType.LEFT_JOIN, "contacts", "Tel", "Telephone", "CustomerId", "CustomerId"));
+            objDetails.JoinDetails.Add(new JoinDetail(JoinType.LeftOutertJoinStatement, "contacts", "Tel", "Telephone", "CustomerId", "CustomerId"));
             //specify columns that will not be listed in the grid view
             objDetails.EliminatedColumns.Add("CustomerId");
             //set customers columns value
             objDetails.ColumnValue.AddRange(new object[]{null,txtName.Text,txtDescription.Text});
-            //set select condition
-            objDetails.ConditionColumns.Add(new ConditionColumn("CustomerId", ComparisonOperator.EQUALS, CustomerID, StatementType.SELECT, AndOrCondition.AND));
+            //set update condition
+            objDetails.ConditionColumns.Add(new ConditionColumn("CustomerId", ComparisonOperator.Equal, CustomerID, StatementType.Update, AndOrCondition.None));
             //set delete condition
-            objDetails.ConditionColumns.Add(new ConditionColumn("CustomerId", ComparisonOperator.EQUALS, CustomerID, StatementType.DELETE, AndOrCondition.AND));
+            objDetails.ConditionColumns.Add(new ConditionColumn("CustomerId", ComparisonOperator.Equal, CustomerID, StatementType.Delete, AndOrCondition.None));
             return objDetails;       
         }
 
@@ -111,7 +111,8 @@ namespace Sample
         /// <summary>
         /// Cell positions assume column 0 is the select command and the hidden CustomerId still
         /// occupies cell 1; reordering grid columns shifts every index here. Cell text is
-        /// HTML-encoded by the grid, so names with special characters come back encoded.
+        /// HTML-encoded by the grid and an empty value shows as &amp;nbsp;, so the boxes get both
+        /// decoded back to the stored text.
         /// </summary>
         protected void GridView1_SelectedIndexChanged(object sender, EventArgs e)
         {
@@ -119,16 +120,15 @@ namespace Sample
             //CustomerId
             CustomerID = GridView1.SelectedRow.Cells[1].Text;
             //Name
-            txtName.Text = GridView1.SelectedRow.Cells[2].Text;
+            txtName.Text = Server.HtmlDecode(GridView1.SelectedRow.Cells[2].Text.Replace("&nbsp;", string.Empty));
             //Description
-            txtDescription.Text = GridView1.SelectedRow.Cells[3].Text;
+            txtDescription.Text = Server.HtmlDecode(GridView1.SelectedRow.Cells[3].Text.Replace("&nbsp;", string.Empty));
         }
 
         protected void btnUpdate_Click(object sender, EventArgs e)
         {
 
-            // Without a selected customer the select and delete conditions would compare against
-            // an empty ID.
+            // Without a selected customer the update condition would compare against an empty ID.
             if (!string.IsNullOrEmpty(CustomerID))
             {
                 //Update record
