@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Threading;
 using System.Web;
 using System.Web.Caching;
 using MySql.Data.MySqlClient;
@@ -113,6 +114,12 @@ namespace Tests
 
             Assert.True(DbManagement.DeleteRecord("customers", columns, ref application, "CustomersCacheKey"));
             Assert.Equal(new[] { "Anna|changed", "Cid|third" }, Database.Customers());
+
+            //without a delete condition nothing is deleted
+            Assert.False(DbManagement.DeleteRecord("customers", new ColumnsDetails(), ref application, "CustomersCacheKey"));
+            columns.ConditionColumns.RemoveAt(1);
+            Assert.False(DbManagement.DeleteRecord("customers", columns, ref application, "CustomersCacheKey"));
+            Assert.Equal(new[] { "Anna|changed", "Cid|third" }, Database.Customers());
         }
 
         [Fact]
@@ -128,6 +135,15 @@ namespace Tests
             Database.AddCustomer("Bob", "second");
             Assert.True(DbManagement.CommitTransaction());
             Assert.Equal(new[] { "Bob|second" }, Database.Customers());
+
+            //another request's insert is not part of this one's transaction
+            DbManagement.BeginTransaction();
+            Database.AddCustomer("Cid", "third");
+            Thread request = new Thread(() => { Database.AddCustomer("Dan", "fourth"); DbManagement.CloseConnection(); });
+            request.Start();
+            request.Join();
+            Assert.True(DbManagement.RollbackTransaction());
+            Assert.Equal(new[] { "Bob|second", "Dan|fourth" }, Database.Customers());
         }
 
         [Fact]
@@ -142,6 +158,10 @@ namespace Tests
             //served from the cache although the database changed behind it
             DbManagement.ExecuteNonQuery("delete from customers");
             Assert.Same(first, DbManagement.SelectRecords("customers", CustomersWithTelephone(), "CustomersCacheKey", ref application, ref cache));
+
+            //a cache entry that is gone is read again from the database
+            cache.Remove("CustomersCacheKey");
+            Assert.Empty(DbManagement.SelectRecords("customers", CustomersWithTelephone(), "CustomersCacheKey", ref application, ref cache).Rows);
 
             ColumnsDetails columns = new ColumnsDetails();
             columns.ColumnName.AddRange(new[] { "Name", "Description" });
@@ -169,6 +189,10 @@ namespace Tests
             columns.ConditionColumns.Add(new ConditionColumn("CustomerId", ComparisonOperator.Equal, ann, StatementType.Update, AndOrCondition.None));
 
             DbManagement.UpdateRecord("customers", columns, ref application, "CustomersCacheKey");
+            //another request's statement is described to that request alone
+            Thread request = new Thread(() => { Database.AddCustomer("Bob", "second"); DbManagement.CloseConnection(); });
+            request.Start();
+            request.Join();
 
             Assert.StartsWith("update  customers set Name = @parameter1  where CustomerId = @conditionParameter", DbManagement.CurrentSqlStatement);
             Assert.Equal(2, DbManagement.CurrentSqlParameters.Count);

@@ -13,17 +13,21 @@ namespace TiTaN.DataAcessLayer
 {
     public static class DbManagement
     {
-        private static MySqlConnection sqlCon = new MySqlConnection(ConfigurationSettings.AppSettings["DatabaseConnectionString"]);
-        private static MySqlCommand sqlCmd = new MySqlCommand();
-        private static MySqlTransaction sqlTrans = null;
+        //each thread, so each request, keeps its own connection, command and transaction
+        [ThreadStatic] private static MySqlConnection threadConnection;
+        [ThreadStatic] private static MySqlCommand threadCommand;
+        [ThreadStatic] private static MySqlTransaction sqlTrans;
+        private static MySqlConnection sqlCon { get { return threadConnection ?? (threadConnection = new MySqlConnection(ConfigurationSettings.AppSettings["DatabaseConnectionString"])); } }
+        private static MySqlCommand sqlCmd { get { return threadCommand ?? (threadCommand = new MySqlCommand()); } set { threadCommand = value; } }
 
         #region Data Access Parameter
         //Check that there is any transaction execiting
-        private static bool UseTransaction { get; set; }
+        [field: ThreadStatic] private static bool UseTransaction { get; set; }
 
         //stores a population of param name and value for the consequitive sql statment
-        public static string CurrentSqlStatement { get; set;}
-        public static Hashtable CurrentSqlParameters = new Hashtable();
+        [field: ThreadStatic] public static string CurrentSqlStatement { get; set;}
+        [ThreadStatic] private static Hashtable threadSqlParameters;
+        public static Hashtable CurrentSqlParameters { get { return threadSqlParameters ?? (threadSqlParameters = new Hashtable()); } }
 
         /// <summary>
         /// Return the current database connection state.
@@ -418,7 +422,7 @@ namespace TiTaN.DataAcessLayer
 
                     myCommand.CommandText = selectStatement;
                     adapter = new MySqlDataAdapter(myCommand);
-                    if ((application[cacheKey] != null) && ((bool)application[cacheKey] == true) && (cacheEnabled.ToLower() == "true"))
+                    if ((application[cacheKey] != null) && (((bool)application[cacheKey] == true) || (cache[cacheKey] == null)) && (cacheEnabled.ToLower() == "true"))
                     {
                         adapter.Fill(DT);
 
@@ -719,7 +723,7 @@ namespace TiTaN.DataAcessLayer
                                     || (columns.ConditionColumns[i].ConditionFor == StatementType.Update))
                                 {
 
-                                    updateStatment += AddComparisonOperator(columns.ConditionColumns[i].CondtionColumnName, columns.ConditionColumns[i].ConditionComparisonOperator, columns.ConditionColumns[i].ConditionColumnValue, countConditionedColumns, ref sqlCmd);
+                                    updateStatment += AddComparisonOperator(columns.ConditionColumns[i].CondtionColumnName, columns.ConditionColumns[i].ConditionComparisonOperator, columns.ConditionColumns[i].ConditionColumnValue, countConditionedColumns, ref threadCommand);
                                     countConditionedColumns++;
 
                                     switch (columns.ConditionColumns[i].ConditionAndOr)
@@ -753,7 +757,7 @@ namespace TiTaN.DataAcessLayer
                             if ((columns.ConditionColumns[0].ConditionFor == StatementType.AllTypes)
                                     || (columns.ConditionColumns[0].ConditionFor == StatementType.Update))
                             {
-                                updateStatment += AddComparisonOperator(columns.ConditionColumns[0].CondtionColumnName, columns.ConditionColumns[0].ConditionComparisonOperator, columns.ConditionColumns[0].ConditionColumnValue, countUpatedColumns, ref sqlCmd);
+                                updateStatment += AddComparisonOperator(columns.ConditionColumns[0].CondtionColumnName, columns.ConditionColumns[0].ConditionComparisonOperator, columns.ConditionColumns[0].ConditionColumnValue, countUpatedColumns, ref threadCommand);
                             }
                         }
                     }
@@ -810,8 +814,8 @@ namespace TiTaN.DataAcessLayer
             bool added = false;
 
             //check to see if the passed values are not null
-            if (((tableName != string.Empty) && (columns != null) && (columns.ConditionColumns.Count > 0))
-                || (columns.SelectConditionString != string.Empty))
+            if (((tableName != string.Empty) && (columns != null) && (columns.ConditionColumns.Exists(c => (c.ConditionFor == StatementType.Delete) || (c.ConditionFor == StatementType.AllTypes))))
+                || !string.IsNullOrEmpty(columns.DeleteConditionString))
             {
                 try
                 {
@@ -847,7 +851,7 @@ namespace TiTaN.DataAcessLayer
                             if ((columns.ConditionColumns[i].ConditionFor == StatementType.AllTypes)
                                 || (columns.ConditionColumns[i].ConditionFor == StatementType.Delete))
                             {
-                                deleteStatment += AddComparisonOperator(columns.ConditionColumns[i].CondtionColumnName, columns.ConditionColumns[i].ConditionComparisonOperator, columns.ConditionColumns[i].ConditionColumnValue, count, ref sqlCmd);
+                                deleteStatment += AddComparisonOperator(columns.ConditionColumns[i].CondtionColumnName, columns.ConditionColumns[i].ConditionComparisonOperator, columns.ConditionColumns[i].ConditionColumnValue, count, ref threadCommand);
                                 count++;
 
                                 switch (columns.ConditionColumns[i].ConditionAndOr)
