@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# Builds both parts, starts the private MariaDB and the sample page (001_Sample/start.sh), then runs all the tests.
+# Builds both parts, starts the private MariaDB and the sample page (Sample/start.sh), then runs all the tests.
 set -euo pipefail
 cd "$(dirname "$0")"
-001_Sample/start.sh
+Sample/start.sh
 dotnet test BackEnd.slnx

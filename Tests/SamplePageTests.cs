@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The sample page over HTTP, as 001_Sample/start.sh serves it.
+    /// The sample page over HTTP, as Sample/start.sh serves it.
     /// </summary>
     public class SamplePageTests
     {

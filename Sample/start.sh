@@ -3,7 +3,7 @@
 # loads the sample's schema and serves Default.aspx with fastcgi-mono-server4 behind nginx.
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
-sample=$root/001_Sample
+sample=$root/Sample
 data=$root/.data
 socket=$data/mysql.sock
 mkdir -p "$data"
